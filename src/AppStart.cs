@@ -57,9 +57,10 @@ namespace Fenlero
                         try
                         {
                             // Text that is not a number or is out of int range throws, is caught,
-                            // and the delay is skipped.
+                            // and the delay is skipped. A negative number is no wait, as -1 would
+                            // make Sleep wait forever.
                             int delayMS = int.Parse(delayStr);
-                            System.Threading.Thread.Sleep(delayMS);
+                            System.Threading.Thread.Sleep(Math.Max(delayMS, 0));
                         }
                         catch { }
                     }
